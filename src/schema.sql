@@ -1,0 +1,2 @@
+create table if not exists SysAppException(source text, targetSite text, message text, stackTrace text, recordDate text, recordTime text, ipAddress text, computerName text, operId text, operName text, data text);
+create table if not exists SysOperLog(source text, target text, data text, result text, message text, recordDate text, recordTime text, ipAddress text, computerName text, operId text, operName text, depId text, depName text);
