@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Specialized;
+using CommonSvr;
+using MyDBOper;
+
+namespace example
+{
+    //用法: example.exe DBFILE encrypt|decrypt KEY TEXT
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            instance db = new instance("Data Source=" + args[0]);
+            NameValueCollection param = new NameValueCollection();
+            param["@data"] = args[3];
+            param["@recordDate"] = DateTime.Now.ToString("yyyy-MM-dd");
+            param["@recordTime"] = DateTime.Now.ToString("HH:mm:ss");
+            param["@computerName"] = Environment.MachineName;
+            param["@operName"] = Environment.UserName;
+
+            try
+            {
+                string result = args[1] == "encrypt" ? Common.encrypt(args[3], args[2], true) : Common.decrypt(args[3], args[2], true);
+                Console.WriteLine(result);
+                param["@source"] = "example";
+                param["@target"] = args[1];
+                param["@result"] = "ok";
+                param["@message"] = result;
+                Common.writeOperationLog(db, param);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+                param["@source"] = ex.Source;
+                param["@targetSite"] = Convert.ToString(ex.TargetSite);
+                param["@message"] = ex.Message;
+                param["@stackTrace"] = ex.StackTrace;
+                Common.writeExceptionLog(db, param);
+            }
+        }
+    }
+}
