@@ -11,10 +11,11 @@ namespace example
         static void Main(string[] args)
         {
             instance db = new instance("Data Source=" + args[0]);
+            DateTime now = DateTime.Now;
             NameValueCollection param = new NameValueCollection();
             param["@data"] = args[3];
-            param["@recordDate"] = DateTime.Now.ToString("yyyy-MM-dd");
-            param["@recordTime"] = DateTime.Now.ToString("HH:mm:ss");
+            param["@recordDate"] = now.ToString("yyyy-MM-dd");
+            param["@recordTime"] = now.ToString("HH:mm:ss");
             param["@computerName"] = Environment.MachineName;
             param["@operName"] = Environment.UserName;
 
