@@ -130,7 +130,7 @@ namespace CommonSvr
         public static string decrypt(string str, string key, bool useHashing)
         {
             byte[] keyArray;
-            byte[] toEncryptArray = Convert.FromBase64String(str);
+            byte[] toDecryptArray = Convert.FromBase64String(str);
             if (useHashing)
             {
                 MD5CryptoServiceProvider MDC = new MD5CryptoServiceProvider();
@@ -145,7 +145,7 @@ namespace CommonSvr
             tdes.Mode = CipherMode.ECB;
             tdes.Padding = PaddingMode.PKCS7;
             ICryptoTransform cTransform = tdes.CreateDecryptor();
-            byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+            byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
             tdes.Clear();
             return UTF8Encoding.UTF8.GetString(resultArray);
         }
